@@ -1,0 +1,9 @@
+public class TPSA_FireType
+{
+	public enum Type
+	{
+		Raycast,
+		Physics,
+		Trajectory
+	}
+}

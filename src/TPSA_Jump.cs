@@ -1,0 +1,10 @@
+public class TPSA_Jump
+{
+	// The names are the animator's parameters.
+	public enum Type
+	{
+		JumpOver,
+		StepUp,
+		JumpWall
+	}
+}

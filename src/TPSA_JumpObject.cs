@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TPSA_JumpObject : MonoBehaviour
+{
+	public TPSA_Jump.Type JumpType;
+}

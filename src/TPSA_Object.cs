@@ -1,0 +1,8 @@
+public class TPSA_Object
+{
+	public enum Type
+	{
+		Weapon,
+		BulletBox
+	}
+}

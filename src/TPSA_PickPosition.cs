@@ -1,0 +1,9 @@
+public class TPSA_PickPosition
+{
+	public enum Position
+	{
+		Down,
+		Middle,
+		Up
+	}
+}
