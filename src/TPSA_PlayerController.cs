@@ -136,10 +136,6 @@ public class TPSA_PlayerController : MonoBehaviour
 		}
 		this.PTransform = this.transform;
 		PredictionLine.SetWidth(0.2f, 0.2f);
-
-		// Seeds startingVelocity with the spawn position until the first grenade aim overwrites it
-		// with a real velocity.
-		startingVelocity = PTransform.position;
 	}
 
     /// <summary>
@@ -147,9 +143,7 @@ public class TPSA_PlayerController : MonoBehaviour
     /// </summary>
     void Awake()
     {
-		// Fills AimController only when PAnimator is unassigned, so an assigned animator with an
-		// empty AimController stays empty.
-		if (PAnimator == null)
+		if (AimController == null)
 		{
 			AimController = gameObject.GetComponent<TPSA_AimController>();
 		}
@@ -357,9 +351,8 @@ public class TPSA_PlayerController : MonoBehaviour
 		}
 		if (processCharRotation)
 		{
-			// The body yaw follows the camera's AimX scaled by -0.8, so the character turns at 80%
-			// of the camera rate in the opposite sign convention.
-			Vector3 rotateY = new Vector3(0f, this.cameraX * -0.8f, 0f);
+			// The body yaw is the camera's AimX.
+			Vector3 rotateY = new Vector3(0f, this.cameraX, 0f);
 			this.PTransform.localEulerAngles = rotateY;
 		}
 	}
@@ -1139,12 +1132,11 @@ public class TPSA_PlayerController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Offsets the aim target by 1.8 on every world axis, so the solved arc lands near but not
-	/// exactly on the aim target, and the offset does not turn with the camera.
+	/// The grenade arc is solved for the point 1.8 above the aim target.
 	/// </summary>
 	private Vector3 GetTargetPosition()
 	{
-		Vector3 targetPosition = new Vector3(PCamera.AimTarget.position.x + 1.8f, PCamera.AimTarget.position.y + 1.8f, PCamera.AimTarget.position.z + 1.8f);
+		Vector3 targetPosition = new Vector3(PCamera.AimTarget.position.x, PCamera.AimTarget.position.y + 1.8f, PCamera.AimTarget.position.z);
 		return targetPosition;
 	}
 

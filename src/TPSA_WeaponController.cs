@@ -568,18 +568,18 @@ public class TPSA_WeaponController : MonoBehaviour
        
         GameObject bullets = Instantiate(bullet, bulletEmitter.transform.position, bulletEmitter.transform.rotation);
 
-		// Every ray hit spawns a visual bullet at the emitter. Slow motion starts on any hit
-		// except an object named "Body".
-		if (hitInfo.name != "Body")
+		// Every ray hit spawns a visual bullet at the emitter. Slow motion starts on a hit on an
+		// object named "Body".
+		if (hitInfo.name == "Body")
 			SlowMotion();
 	}
 
 	public void SlowMotion()
     {
 		Time.timeScale = 0.3f;
-		// Keeps the physics step in proportion to the slowed time: 0.3 * 0.2 gives a step of 0.06.
+		// Keeps the physics step in proportion to the slowed time: 0.3 * 0.02 gives a step of 0.006.
 		// This class never restores timeScale.
-		Time.fixedDeltaTime = Time.timeScale * .2f;
+		Time.fixedDeltaTime = Time.timeScale * .02f;
     }
 	#endregion
 
