@@ -9,8 +9,11 @@ using UnityStandardAssets.CrossPlatformInput;
 // Stands in the scene for an enemy's health script: it shows the damage a shot hands on.
 public class DamageLog : MonoBehaviour
 {
+	public float Received;
+
 	void ReceiveDamage(TPSA_Damage damage)
 	{
+		Received += damage.Damage;
 		Debug.Log(name + " received " + damage.Damage + " damage");
 	}
 }
@@ -26,6 +29,9 @@ public partial class Scene
 		{
 			words = words.Skip(1).ToArray();
 		}
+		Engine.Spawned.Clear();
+		Engine.Destroyed.Clear();
+		Engine.Played.Clear();
 		Input.Held.Clear();
 		Input.Axes.Clear();
 		foreach (string axis in new[] { "Vertical", "Horizontal", "Mouse X", "Mouse Y" })
@@ -59,9 +65,6 @@ public partial class Scene
 			CrossPlatformInputManager.SetButtonUp(b);
 		}
 		buttons = virtualButtons;
-		Engine.Spawned.Clear();
-		Engine.Destroyed.Clear();
-		Engine.Played.Clear();
 		List<string> drawn = new List<string>();
 		for (int i = 0; i < Math.Max(frames, 1); i++)
 		{
@@ -133,7 +136,7 @@ public partial class Scene
 		}
 		if (Mobile)
 		{
-			text += string.Format(" zoomBtn={0} zoomBtn1={1} fireBtn={2}", Player.primaryZoomButton.alpha, Player.secondaryZoomBtn.alpha, Player.fireBtn.alpha);
+			text += string.Format(" zoomBtn={0} zoomBtn1={1} fireBtn={2} zoomCanvas={3}", Player.primaryZoomButton.alpha, Player.secondaryZoomBtn.alpha, Player.fireBtn.alpha, B(MobileZoom.activeSelf));
 		}
 		text += List("spawned", Engine.Spawned) + List("destroyed", Engine.Destroyed) + List("played", Engine.Played) + List("drawn", drawn);
 		return text;

@@ -16,7 +16,7 @@ public partial class Scene
 	static readonly (string, int, string, float)[] States =
 	{
 		("GetHit", 0, "Hit", 0.5f), ("Fall", 0, "Fall", 0.5f), ("Land", 0, "Land", 0.3f), ("Roll", 0, "Roll", 0.8f),
-		("JumpOver", 0, "Jump", 1f), ("StepUp", 0, "Jump", 1f), ("JumpWall", 0, "Jump", 1f),
+		("JumpOver", 0, "Jump", 3f), ("StepUp", 0, "Jump", 3f), ("JumpWall", 0, "Jump", 3f),
 		("PickDown", 0, "PickObject", 1f), ("PickMiddle", 0, "PickObject", 1f), ("PickUp", 0, "PickObject", 1f),
 		("StartCover", 0, "StartCover", 0.3f), ("InCover", 0, "Cover", 1f), ("Attack", 0, "Attack", 0.6f), ("Heal", 2, "Heal", 1.5f)
 	};
@@ -26,7 +26,7 @@ public partial class Scene
 	public TPSA_PlayerCamera PlayerCamera;
 	public Animator PAnimator;
 	public Slider ZoomSlider;
-	public GameObject Ground, CoverWall, FarWall, Target, JumpOver, StepUp, JumpWall, WeaponPickup, BoxPickup;
+	public GameObject MobileZoom, Ground, CoverWall, FarWall, Target, JumpOver, StepUp, WeaponPickup, BoxPickup;
 	public bool Mobile;
 	HashSet<string> buttons = new HashSet<string>();
 	bool swung;
@@ -46,10 +46,14 @@ public partial class Scene
 		particles.HitTags = sounds.HitTags;
 		particles.Particles = new[] { Prefab("BloodFX"), Prefab("SparksFX") };
 
-		Ground = Box("Ground", new Vector3(0, -0.5f, 0), new Vector3(40, 1, 40), "Untagged");
+		Ground = Box("Ground", new Vector3(0, -0.5f, 0), new Vector3(100, 1, 100), "Untagged");
 		Ground.layer = GroundLayer;
-		// East of the spawn: a wall for cover, with an edge on its south side.
-		CoverWall = Box("CoverWall", new Vector3(0.6f, 1.5f, 1.2f), new Vector3(0.3f, 3, 3.6f), "Wall");
+		// East of the spawn: a wall for cover, with an edge on its south side, low enough to climb.
+		CoverWall = Box("CoverWall", new Vector3(0.6f, 1.25f, 1.2f), new Vector3(0.3f, 2.5f, 3.6f), "Wall");
+		CoverWall.AddComponent<TPSA_JumpObject>().JumpType = TPSA_Jump.Type.JumpWall;
+		// Its mesh is unscaled and its collider sized, so the JumpWall keeps the body's height.
+		CoverWall.transform.localScale = Vector3.one;
+		CoverWall.GetComponent<BoxCollider>().size = new Vector3(0.3f, 2.5f, 3.6f);
 		FarWall = Box("FarWall", new Vector3(0, 2, -15), new Vector3(10, 4, 1), "Wall");
 		Target = Box("Body", new Vector3(0, 1.5f, 12), new Vector3(1, 3, 1), "Enemy");
 		Target.AddComponent<Rigidbody>().mass = 50;
@@ -57,7 +61,6 @@ public partial class Scene
 		CoverWall.AddComponent<DamageLog>();
 		JumpOver = Obstacle(TPSA_Jump.Type.JumpOver, new Vector3(0, 0.5f, 0.9f), new Vector3(2, 1, 0.6f));
 		StepUp = Obstacle(TPSA_Jump.Type.StepUp, new Vector3(0, 0.3f, -0.8f), new Vector3(2, 0.6f, 0.6f));
-		JumpWall = Obstacle(TPSA_Jump.Type.JumpWall, new Vector3(-0.8f, 1.25f, 0), new Vector3(0.6f, 2.5f, 1));
 		// The player falls onto both pickups; the bullet box's trigger is a slab at chest height.
 		WeaponPickup = Pickup("WeaponPickup", TPSA_Object.Type.Weapon, new Vector3(0, 0.5f, 0), new Vector3(1.2f, 1, 1.2f));
 		WeaponPickup.GetComponent<TPSA_PickObject>().WeaponId = 6;
@@ -146,7 +149,8 @@ public partial class Scene
 		Inspect(Weapons, "fOVPoints", new float[] { 30, 20, 10, 5 });
 		Inspect(Weapons, "ignoreSniperBody", (LayerMask)~(1 << 9));
 		Inspect(Weapons, "defaultMask", (LayerMask)(-1));
-		Inspect(Weapons, "mobileZoomObj", new GameObject("MobileZoom"));
+		MobileZoom = new GameObject("MobileZoom");
+		Inspect(Weapons, "mobileZoomObj", MobileZoom);
 
 		GameObject grenade = Prefab("Grenade", 0.2f);
 		GameObject rocket = Prefab("Rocket", 0.2f);
@@ -179,7 +183,7 @@ public partial class Scene
 		w.LeftHandIK = Child(name + "LeftHandIK", model.transform, new Vector3(-0.1f, 0, 0.3f));
 		w.MuzzleFlashPosition = Child(name + "Muzzle", model.transform, new Vector3(0, 0, 0.4f));
 		w.PhysicsFireObjectPosition = fire == TPSA_FireType.Type.Trajectory ? hand : w.MuzzleFlashPosition;
-		w.RightHandRotationAdjust = new Vector3(0, 10, 0);
+		w.RightHandRotationAdjust = new Vector3(0, 0, 5);
 		w.BulletType = bullets;
 		w.FireType = fire;
 		w.Accuracy = 0.01f;

@@ -21,7 +21,7 @@ public class TPSA_PlayerCamera : MonoBehaviour
 
 	public float AimX;
 	public float AimY;
-	public float Sensitivity = 3;
+	public float Sensitivity = 1;
 	public float MinPitch = -40;
 	public float MaxPitch = 60;
 

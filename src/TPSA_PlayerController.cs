@@ -1751,6 +1751,8 @@ public class TPSA_PlayerController : MonoBehaviour
 				}
 			}
 
+			// The hidden player's Update no longer runs to take camera control away.
+			this.PCamera.CanControll = false;
 			this.PTransform.gameObject.SetActive(false);
 		}
 	}

@@ -17,8 +17,15 @@ namespace UnityEngine
 
 	public class Object
 	{
-		public string name = "";
+		string ownName = "";
 		internal bool destroyed;
+
+		// A component's name is its object's, as in Unity.
+		public virtual string name
+		{
+			get { return ownName; }
+			set { ownName = value; }
+		}
 
 		public static implicit operator bool(Object o) { return !ReferenceEquals(o, null) && !o.destroyed; }
 
@@ -255,6 +262,7 @@ namespace UnityEngine
 	{
 		public GameObject gameObject { get; internal set; }
 		public Transform transform { get { return gameObject.transform; } }
+		public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 
 		public T GetComponent<T>() where T : class

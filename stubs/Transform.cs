@@ -72,10 +72,17 @@ namespace UnityEngine
 			set { rotation = Quaternion.Euler(value); }
 		}
 
+		// A zero vector leaves the rotation as it is.
 		public Vector3 forward
 		{
 			get { return rotation * Vector3.forward; }
-			set { rotation = Quaternion.LookRotation(value); }
+			set
+			{
+				if (value.magnitude > 1e-5f)
+				{
+					rotation = Quaternion.LookRotation(value);
+				}
+			}
 		}
 
 		public Vector3 right { get { return rotation * Vector3.right; } }
