@@ -133,11 +133,12 @@ namespace UnityEngine
 			AddForce(f);
 		}
 
-		internal void Move(float dt)
+		// Applies this step's forces and gravity; the new velocity.
+		internal Vector3 Accelerate(float dt)
 		{
 			velocity += (force / mass + (useGravity ? Physics.gravity : Vector3.zero)) * dt;
 			force = Vector3.zero;
-			transform.position += velocity * dt;
+			return velocity;
 		}
 	}
 
@@ -243,7 +244,8 @@ namespace UnityEngine
 			return false;
 		}
 
-		// Moves each rigidbody, pushes it back out of the solid colliders it runs into, and sends
+		// Moves each rigidbody, in pieces no longer than half its size so that it cannot pass
+		// through a thin collider, pushes it back out of the solid colliders it runs into, and sends
 		// OnCollisionEnter on first contact and OnTriggerEnter/OnTriggerExit at a trigger's edge.
 		internal static void Step(float dt)
 		{
@@ -257,29 +259,15 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				rb.Move(dt);
-				foreach (Collider other in all)
+				Vector3 move = rb.Accelerate(dt) * dt;
+				Vector3 size = own.bounds.size;
+				int pieces = Math.Max(1, (int)Math.Ceiling(2 * move.magnitude / Math.Max(0.01f, Math.Min(size.x, Math.Min(size.y, size.z)))));
+				for (int i = 0; i < pieces; i++)
 				{
-					if (other.attachedRigidbody == rb || other.destroyed || own.destroyed || !own.bounds.Intersects(other.bounds))
+					rb.transform.position += move / pieces;
+					if (Touch(own, rb, all, nowContacts, nowTriggers))
 					{
-						continue;
-					}
-					if (own.isTrigger || other.isTrigger)
-					{
-						if (nowTriggers.Add((own, other)) && !triggers.Contains((own, other)))
-						{
-							Engine.Send(other, "OnTriggerEnter", own);
-							Engine.Send(own, "OnTriggerEnter", other);
-						}
-						continue;
-					}
-					PushOut(rb, own.bounds, other.bounds);
-					nowContacts.Add((own, other));
-					if (!contacts.Contains((own, other)))
-					{
-						Collision toOther = new Collision { collider = own, relativeVelocity = rb.velocity };
-						Engine.Send(own, "OnCollisionEnter", new Collision { collider = other, relativeVelocity = rb.velocity });
-						Engine.Send(other, "OnCollisionEnter", toOther);
+						break;
 					}
 				}
 			}
@@ -293,6 +281,37 @@ namespace UnityEngine
 			}
 			contacts = nowContacts;
 			triggers = nowTriggers;
+		}
+
+		// Resolves where the body's collider stands now; true once it has met a solid collider.
+		static bool Touch(Collider own, Rigidbody rb, List<Collider> all, HashSet<(Collider, Collider)> nowContacts, HashSet<(Collider, Collider)> nowTriggers)
+		{
+			bool solid = false;
+			foreach (Collider other in all)
+			{
+				if (other.attachedRigidbody == rb || other.destroyed || own.destroyed || !own.bounds.Intersects(other.bounds))
+				{
+					continue;
+				}
+				if (own.isTrigger || other.isTrigger)
+				{
+					if (nowTriggers.Add((own, other)) && !triggers.Contains((own, other)))
+					{
+						Engine.Send(other, "OnTriggerEnter", own);
+						Engine.Send(own, "OnTriggerEnter", other);
+					}
+					continue;
+				}
+				solid = true;
+				PushOut(rb, own.bounds, other.bounds);
+				if (nowContacts.Add((own, other)) && !contacts.Contains((own, other)))
+				{
+					Collision toOther = new Collision { collider = own, relativeVelocity = rb.velocity };
+					Engine.Send(own, "OnCollisionEnter", new Collision { collider = other, relativeVelocity = rb.velocity });
+					Engine.Send(other, "OnCollisionEnter", toOther);
+				}
+			}
+			return solid;
 		}
 
 		// Along the axis of least overlap; the velocity into the other collider is stopped.
