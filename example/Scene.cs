@@ -180,7 +180,7 @@ public partial class Scene
 		w.HasWeapon = owned;
 		w.WeaponGM = model;
 		w.Weapon = model.transform;
-		w.LeftHandIK = Child(name + "LeftHandIK", model.transform, new Vector3(-0.1f, 0, 0.3f));
+		w.LeftHandIK = Child(name + "LeftHandIK", model.transform, new Vector3(-0.1f, 0, -0.1f));
 		w.MuzzleFlashPosition = Child(name + "Muzzle", model.transform, new Vector3(0, 0, 0.4f));
 		w.PhysicsFireObjectPosition = fire == TPSA_FireType.Type.Trajectory ? hand : w.MuzzleFlashPosition;
 		w.RightHandRotationAdjust = new Vector3(0, 0, 5);

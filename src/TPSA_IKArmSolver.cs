@@ -47,6 +47,7 @@ public class TPSA_IKArmSolver : MonoBehaviour
 		{
 			bendAxis = UpperArm.right;
 		}
+		bendAxis -= toTarget.normalized * Vector3.Dot(bendAxis, toTarget.normalized);
 		float cosAngle = (upperLength * upperLength + reach * reach - foreLength * foreLength) / (2 * upperLength * reach);
 		float angle = Mathf.Rad2Deg * (float)System.Math.Acos(Mathf.Clamp(cosAngle, -1, 1));
 		Vector3 newElbow = shoulder + Quaternion.AngleAxis(-angle, bendAxis) * toTarget.normalized * upperLength;

@@ -113,6 +113,7 @@ public class JobTests
 		rifle.BulletsLeft = 0;
 		s.Play("60 Fire2 Fire1");
 		Assert.Equal(2, Played("EmptyClick"));
+		Assert.Equal(0, rifle.BulletsLeft);
 	}
 
 	[Fact]
@@ -186,6 +187,7 @@ public class JobTests
 		// Out of the bullet box's trigger and back in.
 		s.Player.transform.position = new Vector3(0, 2.5f, 0);
 		s.Play("");
+		Assert.False(s.Player.CanPickup);
 		s.Player.transform.position = Vector3.zero;
 		s.Play("40");
 		s.Play("E");
@@ -212,16 +214,19 @@ public class JobTests
 	public void Cover()
 	{
 		Scene s = Landed();
-		s.Play("Mouse_X=90");
+		s.Play("Mouse_X=80");
 		s.Play("X");
 		Assert.True(s.Player.IsInCover);
 		Assert.Equal(Vector3.right, s.Player.transform.forward);
-		s.Play("40");
+		s.Play("40 Mouse_X=1");
+		Assert.Equal(90, s.Player.transform.eulerAngles.y, 2);
 		Assert.Equal(1, s.PAnimator.GetInteger("CoverSide"));
 		s.Play("Horizontal=1");
 		s.Play("Space Horizontal=1");
 		Assert.False(s.Player.IsInCover);
 		Assert.Equal(1, s.PAnimator.GetInteger("EvadeSide"));
+		s.Play("60");
+		Assert.Equal(90, s.Player.transform.eulerAngles.y, 2);
 	}
 
 	[Fact]
