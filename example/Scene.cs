@@ -1,13 +1,10 @@
 // The start: builds what a Unity scene and its inspector would hold, and plays the host's part
 // (the frame loop and the input) on the engine stand-in in stubs/.
-using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityStandardAssets.CrossPlatformInput;
 
 public partial class Scene
 {

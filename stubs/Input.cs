@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum KeyCode { None, Space, LeftShift, Alpha1, Alpha2, A, C, D, E, G, S, W, X }
+	public enum KeyCode { None, Space, LeftShift, Alpha1, Alpha2, C, E, G, S, W, X }
 
 	public static class Input
 	{

@@ -140,25 +140,6 @@ namespace UnityEngine
 			return Euler(pitch, yaw, 0);
 		}
 
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			float d = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-			if (d < 0)
-			{
-				b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-				d = -d;
-			}
-			if (d > 0.9995f)
-			{
-				return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
-			}
-			float th = (float)Math.Acos(d);
-			float sa = (float)(Math.Sin((1 - t) * th) / Math.Sin(th));
-			float sb = (float)(Math.Sin(t * th) / Math.Sin(th));
-			return new Quaternion(a.x * sa + b.x * sb, a.y * sa + b.y * sb, a.z * sa + b.z * sb, a.w * sa + b.w * sb);
-		}
-
 		static Quaternion Normalize(Quaternion q)
 		{
 			float m = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
@@ -228,13 +209,7 @@ namespace UnityEngine
 		public static float Clamp01(float v) { return Clamp(v, 0, 1); }
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 		public static float Ceil(float v) { return (float)Math.Ceiling(v); }
-		public static float Abs(float v) { return Math.Abs(v); }
 		public static float Repeat(float t, float length) { return t - (float)Math.Floor(t / length) * length; }
-		public static float DeltaAngle(float a, float b)
-		{
-			float d = Repeat(b - a, 360);
-			return d > 180 ? d - 360 : d;
-		}
 
 		// A critically damped spring toward target, solved exactly over this frame's deltaTime.
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)

@@ -44,7 +44,6 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Vector3 point, normal;
-		public float distance;
 		public Collider collider;
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
 		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
@@ -53,15 +52,10 @@ namespace UnityEngine
 	public class Collision
 	{
 		public Collider collider;
-		public Vector3 relativeVelocity;
-		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return collider.transform; } }
-		public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
 	}
 
 	public abstract class Collider : Component
 	{
-		public bool enabled = true;
 		public bool isTrigger;
 		public Vector3 center;
 		public abstract Bounds bounds { get; }
@@ -164,7 +158,7 @@ namespace UnityEngine
 				{
 					foreach (Component c in go.components)
 					{
-						if (c is Collider && !c.destroyed && ((Collider)c).enabled)
+						if (c is Collider && !c.destroyed)
 						{
 							list.Add((Collider)c);
 						}
@@ -224,7 +218,7 @@ namespace UnityEngine
 				best = near;
 				Vector3 normal = Vector3.zero;
 				normal[axis] = direction[axis] > 0 ? -1 : 1;
-				hitInfo = new RaycastHit { point = origin + direction * near, normal = normal, distance = near, collider = c };
+				hitInfo = new RaycastHit { point = origin + direction * near, normal = normal, collider = c };
 			}
 			return hitInfo.collider != null;
 		}
@@ -306,9 +300,8 @@ namespace UnityEngine
 				PushOut(rb, own.bounds, other.bounds);
 				if (nowContacts.Add((own, other)) && !contacts.Contains((own, other)))
 				{
-					Collision toOther = new Collision { collider = own, relativeVelocity = rb.velocity };
-					Engine.Send(own, "OnCollisionEnter", new Collision { collider = other, relativeVelocity = rb.velocity });
-					Engine.Send(other, "OnCollisionEnter", toOther);
+					Engine.Send(own, "OnCollisionEnter", new Collision { collider = other });
+					Engine.Send(other, "OnCollisionEnter", new Collision { collider = own });
 				}
 			}
 			return solid;

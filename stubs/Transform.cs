@@ -66,11 +66,7 @@ namespace UnityEngine
 			set { localRotation = Quaternion.Euler(value); }
 		}
 
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
-		}
+		public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
 
 		// A zero vector leaves the rotation as it is.
 		public Vector3 forward
@@ -86,7 +82,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		public void Translate(Vector3 translation)
 		{
