@@ -50,14 +50,19 @@ public class JobTests
 	[Fact]
 	public void FallAndLand()
 	{
-		Scene s = new Scene(false, 0);
+		Scene s = Landed();
+		s.Ground.SetActive(false);
+		s.Play("5");
+		Assert.Equal("Fall", s.Tag(0));
+		Assert.True(s.Player.transform.position.y < -0.05f);
+		s.Ground.SetActive(true);
 		string tags = "";
 		for (int i = 0; i < 40; i++)
 		{
 			s.Play("");
 			tags += s.Tag(0) + " ";
 		}
-		Assert.Matches("Fall .*Land ", tags);
+		Assert.Contains("Land", tags);
 		Assert.Equal(0, s.Player.transform.position.y, 2);
 	}
 
