@@ -23,7 +23,7 @@ public partial class Scene
 	public TPSA_PlayerCamera PlayerCamera;
 	public Animator PAnimator;
 	public Slider ZoomSlider;
-	public GameObject MobileZoom, Ground, CoverWall, FarWall, Target, JumpOver, StepUp, WeaponPickup, BoxPickup;
+	public GameObject MobileZoom, Ground, CoverWall, Target, JumpOver, WeaponPickup, BoxPickup;
 	public bool Mobile;
 	HashSet<string> buttons = new HashSet<string>();
 	bool swung;
@@ -51,13 +51,13 @@ public partial class Scene
 		// Its mesh is unscaled and its collider sized, so the JumpWall keeps the body's height.
 		CoverWall.transform.localScale = Vector3.one;
 		CoverWall.GetComponent<BoxCollider>().size = new Vector3(0.3f, 2.5f, 3.6f);
-		FarWall = Box("FarWall", new Vector3(0, 2, -15), new Vector3(10, 4, 1), "Wall");
+		Box("FarWall", new Vector3(0, 2, -15), new Vector3(10, 4, 1), "Wall");
 		Target = Box("Body", new Vector3(0, 1.5f, 12), new Vector3(1, 3, 1), "Enemy");
 		Target.AddComponent<Rigidbody>().mass = 50;
 		Target.AddComponent<DamageLog>();
 		CoverWall.AddComponent<DamageLog>();
 		JumpOver = Obstacle(TPSA_Jump.Type.JumpOver, new Vector3(0, 0.5f, 0.9f), new Vector3(2, 1, 0.6f));
-		StepUp = Obstacle(TPSA_Jump.Type.StepUp, new Vector3(0, 0.3f, -0.8f), new Vector3(2, 0.6f, 0.6f));
+		Obstacle(TPSA_Jump.Type.StepUp, new Vector3(0, 0.3f, -0.8f), new Vector3(2, 0.6f, 0.6f));
 		// The player falls onto both pickups; the bullet box's trigger is a slab at chest height.
 		WeaponPickup = Pickup("WeaponPickup", TPSA_Object.Type.Weapon, new Vector3(0, 0.5f, 0), new Vector3(1.2f, 1, 1.2f));
 		WeaponPickup.GetComponent<TPSA_PickObject>().WeaponId = 6;
