@@ -25,15 +25,6 @@ namespace UnityEngine
 		Dictionary<int, Row> current = new Dictionary<int, Row>();
 		Dictionary<int, float> times = new Dictionary<int, float>();
 
-		internal override Object CloneObject()
-		{
-			Animator copy = (Animator)base.CloneObject();
-			copy.values = new Dictionary<string, float>(values);
-			copy.current = new Dictionary<int, Row>(current);
-			copy.times = new Dictionary<int, float>(times);
-			return copy;
-		}
-
 		public static int StringToHash(string name)
 		{
 			unchecked

@@ -130,12 +130,9 @@ namespace UnityEngine
 			return null;
 		}
 
-		internal virtual Object CloneObject()
+		internal Object CloneObject()
 		{
-			Object copy = (Object)MemberwiseClone();
-			copy.destroyed = false;
-			Engine.pending.Add(copy);
-			return copy;
+			return (Object)MemberwiseClone();
 		}
 	}
 
@@ -172,7 +169,6 @@ namespace UnityEngine
 			T c = new T();
 			c.gameObject = this;
 			components.Add(c);
-			Engine.pending.Add(c);
 			return c;
 		}
 
@@ -308,13 +304,6 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool awoken, started;
-
-		internal override Object CloneObject()
-		{
-			MonoBehaviour copy = (MonoBehaviour)base.CloneObject();
-			copy.awoken = copy.started = false;
-			return copy;
-		}
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
