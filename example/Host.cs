@@ -101,10 +101,10 @@ public partial class Scene
 		}
 	}
 
-	// Plays the axe's blade: once a swing, what it meets within reach in front of the player.
+	// Plays the axe's blade: once a swing while the axe is held, what it meets within reach in front of the player.
 	void Swing()
 	{
-		bool attacking = Player.gameObject.activeSelf && Tag(0) == "Attack";
+		bool attacking = Player.gameObject.activeSelf && Tag(0) == "Attack" && Weapons.CurrentSelectedWeapon?.BulletType == TPSA_BulletType.Type.NoBullet;
 		RaycastHit hit;
 		Transform body = Player.transform;
 		if (attacking && !swung && Physics.Raycast(body.position + Vector3.up * 1.2f, body.forward, out hit, 1.5f))
