@@ -1263,7 +1263,7 @@ public class TPSA_PlayerController : MonoBehaviour
 			return false;
 		}
 
-		RaycastHit checkDown;
+		RaycastHit checkDown, checkAhead;
 
 		float checkRayDistance = 1.0f;
 
@@ -1308,7 +1308,8 @@ public class TPSA_PlayerController : MonoBehaviour
 
 				// A clear middle probe means the obstacle is low enough for JumpOver or StepUp.
 				// JumpWall needs the middle probe blocked and the top probe clear.
-				bool dontPassDown = Physics.Raycast(tmpV3Middle, this.PTransform.forward, out checkDown, checkRayDistance);
+				// Each case turns the player to face the side the low probe hit.
+				bool dontPassDown = Physics.Raycast(tmpV3Middle, this.PTransform.forward, out checkAhead, checkRayDistance);
 				if (!dontPassDown && jumpType == "JumpOver")
 				{
 					jumpHeight = jumpHeight + 0.8f;
@@ -1323,7 +1324,7 @@ public class TPSA_PlayerController : MonoBehaviour
 					return true;
 				}
 
-				bool dontPassTop = Physics.Raycast(tmpV3Top, this.PTransform.forward , out checkDown, checkRayDistance);
+				bool dontPassTop = Physics.Raycast(tmpV3Top, this.PTransform.forward , out checkAhead, checkRayDistance);
 				if (!dontPassTop && dontPassDown && jumpType == "JumpWall")
 				{
 					this.PTransform.forward = -checkDown.normal;

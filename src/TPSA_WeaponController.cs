@@ -108,7 +108,10 @@ public class TPSA_WeaponController : MonoBehaviour
 			if(PController.PCamera != null)
 			{
 				if(PController.PCamera.CameraObject.fieldOfView != fieldOfViewOriginal)
+				{
 					PController.PCamera.CameraObject.fieldOfView = fieldOfViewOriginal;		
+					PController.PCamera.CameraObject.cullingMask = defaultMask;
+				}
 			}
 			DrawCrosshair = false;				
 		}	
@@ -291,7 +294,7 @@ public class TPSA_WeaponController : MonoBehaviour
 			return;
 		}
 		
-		if(Weapons[weaponIndex] != null)
+		if(weaponIndex < Weapons.Length && Weapons[weaponIndex] != null)
 		{
 			if(Weapons[weaponIndex].HasWeapon)
 			{
@@ -596,7 +599,7 @@ public class TPSA_WeaponController : MonoBehaviour
 		{
 			if(hit.collider != null && hit.collider.tag != null && hit.collider.tag != string.Empty && hit.collider.tag != "Untagged")
 			{
-				tag = hit.collider.tag;
+				string tag = hit.collider.tag;
 				found = true;
 				// Measures from the character, not the camera. Hits on untagged colliders leave
 				// the last distance unchanged.

@@ -33,6 +33,11 @@ public class JobTests
 		Assert.Equal(4, s.Weapons.GetCurrentWeaponIndex());
 		s.Play("5");
 		Assert.Equal(6, s.Weapons.GetCurrentWeaponIndex());
+		// Fewer than five entries: the start slot is missing and nothing is drawn.
+		s = new Scene(false, 0);
+		s.Weapons.Weapons = s.Weapons.Weapons[..4];
+		s.Play("");
+		Assert.Null(s.Weapons.CurrentSelectedWeapon);
 	}
 
 	[Fact]
@@ -84,6 +89,7 @@ public class JobTests
 		s.Play("");
 		Assert.False(s.Weapons.ActivateScope);
 		Assert.Equal(60, s.PlayerCamera.CameraObject.fieldOfView);
+		Assert.Equal(-1, s.PlayerCamera.CameraObject.cullingMask);
 	}
 
 	[Fact]
@@ -213,6 +219,14 @@ public class JobTests
 		s.Play("150");
 		Assert.Equal(1.8f, s.Player.PCollider.height);
 		Assert.Equal(0, s.Player.transform.position.y, 2);
+		// Met at a slant, the player turns square to the face: the wall at 90, the step at 180.
+		foreach (int yaw in new[] { 70, 160 })
+		{
+			s = Landed();
+			s.Play("Mouse_X=" + yaw);
+			s.Play("E");
+			Assert.Equal(yaw + 20, s.Player.transform.eulerAngles.y, 2);
+		}
 	}
 
 	[Fact]
@@ -284,6 +298,7 @@ public class JobTests
 		s.Play("5 Fire2 Fire1");
 		Assert.True(s.Weapons.ReachMinimumDistance);
 		Assert.True(s.PAnimator.GetBool("CantAim"));
+		Assert.Equal("Untagged", s.Player.tag);
 		Assert.Equal(30, s.Weapons.CurrentSelectedWeapon.BulletsLeft);
 	}
 
