@@ -1734,7 +1734,7 @@ public class TPSA_PlayerController : MonoBehaviour
 		if (!IsDead)
 		{
 			IsDead = true;
-			GameObject ragDoll = (GameObject)Instantiate(RagDoll, this.PTransform.position, this.PTransform.rotation);
+			GameObject ragDoll = Instantiate(RagDoll, this.PTransform.position, this.PTransform.rotation);
 			
 			Transform[] ragdollBones = ragDoll.GetComponentsInChildren<Transform>();
 			Transform[] characterBones = this.PTransform.GetComponentsInChildren<Transform>();

@@ -441,7 +441,7 @@ public class TPSA_WeaponController : MonoBehaviour
 		Quaternion randomRotation = CurrentSelectedWeapon.MuzzleFlashPosition.transform.rotation;
 		Vector3 moveToPosition= CurrentSelectedWeapon.MuzzleFlashPosition.transform.position;
 		
-		GameObject newMuzzleFlash = (GameObject)Instantiate(CurrentSelectedWeapon.MuzzleFlash,moveToPosition,randomRotation);	
+		GameObject newMuzzleFlash = Instantiate(CurrentSelectedWeapon.MuzzleFlash,moveToPosition,randomRotation);	
 		
 		//Attach fx to weapon bone
 		TPSA_Utils.SetParentToObject(newMuzzleFlash,CurrentSelectedWeapon.MuzzleFlashPosition);		
@@ -454,7 +454,7 @@ public class TPSA_WeaponController : MonoBehaviour
 		
 		// Spawned 0.2 above the weapon and thrown along CapsulePosition's right axis, or the
 		// weapon's right axis when CapsulePosition is unset.
-		GameObject newCapsule = (GameObject)Instantiate(CurrentSelectedWeapon.Capsule, CurrentSelectedWeapon.Weapon.position + new Vector3(0,0.2f,0), Random.rotation);
+		GameObject newCapsule = Instantiate(CurrentSelectedWeapon.Capsule, CurrentSelectedWeapon.Weapon.position + new Vector3(0,0.2f,0), Random.rotation);
 
 		if(CurrentSelectedWeapon.CapsulePosition == null)
 		{
@@ -632,7 +632,7 @@ public class TPSA_WeaponController : MonoBehaviour
 		var pos = hit.point;
 		
 		//Instantiate the particle on the hit point
-		GameObject newFX = (GameObject)Instantiate(particle, pos, hitRotation);
+		GameObject newFX = Instantiate(particle, pos, hitRotation);
 		
 		//Attach fx to target
 		newFX.transform.parent = (hit.transform);
@@ -739,7 +739,7 @@ public class TPSA_WeaponController : MonoBehaviour
                 RaycastHit hit;
                 Physics.Raycast(ray, out hit, CurrentSelectedWeapon.ShootRange);
 
-                GameObject newPhysics = (GameObject)Instantiate(CurrentSelectedWeapon.PhysicsFireObject,CurrentSelectedWeapon.PhysicsFireObjectPosition.position,CurrentSelectedWeapon.PhysicsFireObjectPosition.rotation);	
+                GameObject newPhysics = Instantiate(CurrentSelectedWeapon.PhysicsFireObject,CurrentSelectedWeapon.PhysicsFireObjectPosition.position,CurrentSelectedWeapon.PhysicsFireObjectPosition.rotation);	
 				TPSA_PhysicsFireObject physicsController = newPhysics.GetComponent<TPSA_PhysicsFireObject>();	
 				physicsController.DamageInformation = tpsa_damage;
 				Rigidbody rigid = newPhysics.GetComponent<Rigidbody>();
@@ -765,7 +765,7 @@ public class TPSA_WeaponController : MonoBehaviour
 
         {
 		
-			GameObject newPhysics = (GameObject)Instantiate(CurrentSelectedWeapon.PhysicsFireObject,CurrentSelectedWeapon.PhysicsFireObjectPosition.position,CurrentSelectedWeapon.PhysicsFireObjectPosition.rotation);	
+			GameObject newPhysics = Instantiate(CurrentSelectedWeapon.PhysicsFireObject,CurrentSelectedWeapon.PhysicsFireObjectPosition.position,CurrentSelectedWeapon.PhysicsFireObjectPosition.rotation);	
 			TPSA_PhysicsFireObject physicsController = newPhysics.GetComponent<TPSA_PhysicsFireObject>();	
 			physicsController.DamageInformation = tpsa_damage;
 		
