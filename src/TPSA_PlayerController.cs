@@ -267,14 +267,12 @@ public class TPSA_PlayerController : MonoBehaviour
 	/// </summary>
 	private bool checkIsGrounded () {
 		
-		bool onGround = Physics.CheckCapsule(
+		return Physics.CheckCapsule(
 			this.PCollider.bounds.center,
 			new Vector3(this.PCollider.bounds.center.x, this.PCollider.bounds.min.y-0.98f, this.PCollider.bounds.center.z),
 			0.22f,
 			this.WalkableLayer
 		);
-		
-		return onGround;
 	}
 
 	/// <summary>
@@ -1136,8 +1134,7 @@ public class TPSA_PlayerController : MonoBehaviour
 	/// </summary>
 	private Vector3 GetTargetPosition()
 	{
-		Vector3 targetPosition = new Vector3(PCamera.AimTarget.position.x, PCamera.AimTarget.position.y + 1.8f, PCamera.AimTarget.position.z);
-		return targetPosition;
+		return new Vector3(PCamera.AimTarget.position.x, PCamera.AimTarget.position.y + 1.8f, PCamera.AimTarget.position.z);
 	}
 
 	/// <summary>
@@ -1166,13 +1163,11 @@ public class TPSA_PlayerController : MonoBehaviour
 
 		float timeToTarget = lob * steps;
 		Vector3 stepGravity = t * t * gravity;
-		Vector3 lobTarget = targetPosition;
-		Vector3 calculatedStartingPosition = startingPosition;
 
 		// Inverts the discrete position formula used by GetTrajectoryPoint: target = start + n * v
 		// * t + (n * n + n) * g * t * t / 2. Solving for v * t gives this line; lob must stay
 		// above zero or timeToTarget becomes zero and the division yields infinity.
-		Vector3 velocity = (calculatedStartingPosition + ((timeToTarget * timeToTarget + timeToTarget) * stepGravity / 2f) - lobTarget) * -1f / timeToTarget;
+		Vector3 velocity = (startingPosition + ((timeToTarget * timeToTarget + timeToTarget) * stepGravity / 2f) - targetPosition) * -1f / timeToTarget;
 		// Converts the per-step displacement into a per-second velocity so GetTrajectoryPoint can
 		// multiply it back by fixedDeltaTime.
 		velocity /= t;
@@ -1272,13 +1267,9 @@ public class TPSA_PlayerController : MonoBehaviour
 		
 		this.setPlayerPoints();
 
-		Vector3 tmpV3Top =		this.pTop;
-		Vector3 tmpV3Down =		this.pDown;
-		Vector3 tmpV3Middle =	this.pMiddle;
-
 		// Only obstacles carrying TPSA_JumpObject that are hit by the low probe within 1.0
 		// qualify.
-		if (Physics.Raycast(tmpV3Down, this.PTransform.forward, out checkDown, checkRayDistance))
+		if (Physics.Raycast(this.pDown, this.PTransform.forward, out checkDown, checkRayDistance))
 		{
 			if (checkDown.collider == null)
 			{
@@ -1296,8 +1287,7 @@ public class TPSA_PlayerController : MonoBehaviour
 
 			if (currentJumpType.Length > 1)
 			{
-				Transform tmpT = checkDown.transform;
-				float tmpJumpY = tmpT.lossyScale.y / 2;
+				float tmpJumpY = checkDown.transform.lossyScale.y / 2;
 				// Target height is the player's current y plus half the player's scale minus half
 				// the obstacle's scale. JumpOver adds 0.8 and StepUp adds 0.2.
 				jumpHeight = tmpDown - tmpJumpY;
@@ -1309,7 +1299,7 @@ public class TPSA_PlayerController : MonoBehaviour
 				// A clear middle probe means the obstacle is low enough for JumpOver or StepUp.
 				// JumpWall needs the middle probe blocked and the top probe clear.
 				// Each case turns the player to face the side the low probe hit.
-				bool dontPassDown = Physics.Raycast(tmpV3Middle, this.PTransform.forward, out checkAhead, checkRayDistance);
+				bool dontPassDown = Physics.Raycast(this.pMiddle, this.PTransform.forward, out checkAhead, checkRayDistance);
 				if (!dontPassDown && jumpType == "JumpOver")
 				{
 					jumpHeight = jumpHeight + 0.8f;
@@ -1324,7 +1314,7 @@ public class TPSA_PlayerController : MonoBehaviour
 					return true;
 				}
 
-				bool dontPassTop = Physics.Raycast(tmpV3Top, this.PTransform.forward , out checkAhead, checkRayDistance);
+				bool dontPassTop = Physics.Raycast(this.pTop, this.PTransform.forward , out checkAhead, checkRayDistance);
 				if (!dontPassTop && dontPassDown && jumpType == "JumpWall")
 				{
 					this.PTransform.forward = -checkDown.normal;
@@ -1372,12 +1362,11 @@ public class TPSA_PlayerController : MonoBehaviour
 	/// </summary>
 	private void ApplyJumpHeight()
 	{
-		float desY = jumpHeight;
 		float animTime = currentAnimationTime(0);
 		
 		if (animTime > 0 && animTime < 0.1f)
 		{
-			Vector3 jumpV = new Vector3(this.PTransform.position.x, desY, this.PTransform.position.z);
+			Vector3 jumpV = new Vector3(this.PTransform.position.x, jumpHeight, this.PTransform.position.z);
 			this.PTransform.position = Vector3.Lerp(this.PTransform.position, jumpV, 0.09f);
 		}
 	}
@@ -1620,14 +1609,12 @@ public class TPSA_PlayerController : MonoBehaviour
 
 	private int currentStateInfoTag(int layer)
 	{
-		int tag = PAnimator.GetCurrentAnimatorStateInfo(layer).tagHash;
-		return tag;
+		return PAnimator.GetCurrentAnimatorStateInfo(layer).tagHash;
 	}
 	
 	private float currentAnimationTime(int layer)
 	{
-		float time = PAnimator.GetCurrentAnimatorStateInfo(layer).normalizedTime;
-		return time;
+		return PAnimator.GetCurrentAnimatorStateInfo(layer).normalizedTime;
 	}
 
 	public void HitEnemyWithMelee(GameObject gm, RaycastHit hit)
@@ -1669,14 +1656,12 @@ public class TPSA_PlayerController : MonoBehaviour
 			hitDir.y = 0f;
 			hitDir = hitDir.normalized;
 
-			float z = hitDir.z;
-
 			int side = 1;
-			if (z > 0)
+			if (hitDir.z > 0)
 			{
 				side = 1;
 			}
-			if (z < 0)
+			if (hitDir.z < 0)
 			{
 				side = -1;
 			}

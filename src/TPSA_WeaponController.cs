@@ -569,7 +569,7 @@ public class TPSA_WeaponController : MonoBehaviour
     public void Shoot(Transform hitInfo)
     {
        
-        GameObject bullets = Instantiate(bullet, bulletEmitter.transform.position, bulletEmitter.transform.rotation);
+        Instantiate(bullet, bulletEmitter.transform.position, bulletEmitter.transform.rotation);
 
 		// Every ray hit spawns a visual bullet at the emitter. Slow motion starts on a hit on an
 		// object named "Body".
@@ -599,7 +599,6 @@ public class TPSA_WeaponController : MonoBehaviour
 		{
 			if(hit.collider != null && hit.collider.tag != null && hit.collider.tag != string.Empty && hit.collider.tag != "Untagged")
 			{
-				string tag = hit.collider.tag;
 				found = true;
 				// Measures from the character, not the camera. Hits on untagged colliders leave
 				// the last distance unchanged.
@@ -629,10 +628,9 @@ public class TPSA_WeaponController : MonoBehaviour
 		// Turns the effect's up axis onto the surface normal. Parenting to the hit keeps it on
 		// moving targets.
 		var hitRotation = Quaternion.FromToRotation(Vector3.up, hit.normal);
-		var pos = hit.point;
 		
 		//Instantiate the particle on the hit point
-		GameObject newFX = Instantiate(particle, pos, hitRotation);
+		GameObject newFX = Instantiate(particle, hit.point, hitRotation);
 		
 		//Attach fx to target
 		newFX.transform.parent = (hit.transform);
