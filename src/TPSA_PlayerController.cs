@@ -155,13 +155,13 @@ public class TPSA_PlayerController : MonoBehaviour
 
 		this.PTransform = this.transform;
 
-		float ts = this.PTransform.lossyScale.y;
-		float tmpDown = ts / 2;
+		float scaleY = this.PTransform.lossyScale.y;
+		float halfScaleY = scaleY / 2;
 
-		Vector3 topSum = new Vector3(0f, ts + 1, 0f);
+		Vector3 topSum = new Vector3(0f, scaleY + 1, 0f);
 		Vector3 downSum = new Vector3(0f, 0.5f, 0f);
 
-		Vector3 middleSum = new Vector3(0f, tmpDown + 0.5f, 0f);
+		Vector3 middleSum = new Vector3(0f, halfScaleY + 0.5f, 0f);
 
 		pTop = this.PTransform.position + Vector3.up + topSum;
 		pMiddle = this.PTransform.position + Vector3.up + middleSum;
@@ -282,13 +282,13 @@ public class TPSA_PlayerController : MonoBehaviour
 	/// </summary>
 	private void setPlayerPoints () {
 		
-		float ts =		this.PTransform.lossyScale.y;
-		float tmpDown = ts / 2;
+		float scaleY =		this.PTransform.lossyScale.y;
+		float halfScaleY = scaleY / 2;
 		
-		Vector3 topSum =		new Vector3(0f, ts + 1, 0f);
+		Vector3 topSum =		new Vector3(0f, scaleY + 1, 0f);
 		Vector3 downSum =		new Vector3(0f, 0.5f, 0f);
 		
-		Vector3 middleSum = 	new Vector3(0f, tmpDown + 0.5f, 0f);
+		Vector3 middleSum = 	new Vector3(0f, halfScaleY + 0.5f, 0f);
 		
 		this.pTop =				this.PTransform.position + Vector3.up + topSum;
 		this.pMiddle = 			this.PTransform.position + Vector3.up + middleSum;
@@ -1020,10 +1020,10 @@ public class TPSA_PlayerController : MonoBehaviour
 			return;
 		}
 		
-		float ts = 0.9f;
+		float sideOffset = 0.9f;
 		
-		Vector3 rightRay = PTransform.position + PTransform.right * ts;
-		Vector3 leftRay = PTransform.position + (-PTransform.right) * ts;
+		Vector3 rightRay = PTransform.position + PTransform.right * sideOffset;
+		Vector3 leftRay = PTransform.position + (-PTransform.right) * sideOffset;
 		
 		rightRay.y = rightRay.y + 0.8f;
 		leftRay.y = leftRay.y + 0.8f;
@@ -1262,8 +1262,8 @@ public class TPSA_PlayerController : MonoBehaviour
 
 		float checkRayDistance = 1.0f;
 
-		float ts = this.PTransform.lossyScale.y;
-		float tmpDown = ts / 2;
+		float scaleY = this.PTransform.lossyScale.y;
+		float halfScaleY = scaleY / 2;
 		
 		this.setPlayerPoints();
 
@@ -1276,21 +1276,21 @@ public class TPSA_PlayerController : MonoBehaviour
 				return false;
 			}
 
-			TPSA_JumpObject tmpJumpObject = checkDown.transform.GetComponent<TPSA_JumpObject>();
-			if (tmpJumpObject == null)
+			TPSA_JumpObject jumpObject = checkDown.transform.GetComponent<TPSA_JumpObject>();
+			if (jumpObject == null)
 			{
 				return false;
 			}
 
-			string currentJumpType = Enum.GetName (typeof (TPSA_Jump.Type), tmpJumpObject.JumpType);
-			tmpJumpObject = null;
+			string currentJumpType = Enum.GetName (typeof (TPSA_Jump.Type), jumpObject.JumpType);
+			jumpObject = null;
 
 			if (currentJumpType.Length > 1)
 			{
-				float tmpJumpY = checkDown.transform.lossyScale.y / 2;
+				float halfObstacleY = checkDown.transform.lossyScale.y / 2;
 				// Target height is the player's current y plus half the player's scale minus half
 				// the obstacle's scale. JumpOver adds 0.8 and StepUp adds 0.2.
-				jumpHeight = tmpDown - tmpJumpY;
+				jumpHeight = halfScaleY - halfObstacleY;
 				
 				jumpHeight = this.PTransform.position.y + jumpHeight;
 				

@@ -38,7 +38,7 @@ public class TPSA_WeaponController : MonoBehaviour
 		}
     }
 
-	int currenFieldOfView;
+	int currentZoomStep;
 		
 	[SerializeField] float[] fOVPoints;
 	[SerializeField] LayerMask ignoreSniperBody;
@@ -79,7 +79,7 @@ public class TPSA_WeaponController : MonoBehaviour
 	
 	void Update()
 	{
-		currenFieldOfView = (int)zoomSlider.value;
+		currentZoomStep = (int)zoomSlider.value;
 		
 		//Zoom
 		if(PController.IsAimed)
@@ -91,7 +91,7 @@ public class TPSA_WeaponController : MonoBehaviour
 				// Eases a fifteenth of the remaining gap each frame toward the zoom step picked by
 				// the slider, so the slider value must stay within 0 to fOVPoints.Length - 1.
 				// Going from 38 toward 8, the first frame moves by 2 to 36.
-				PController.PCamera.CameraObject.fieldOfView += (fOVPoints[currenFieldOfView] - PController.PCamera.CameraObject.fieldOfView) / 15;
+				PController.PCamera.CameraObject.fieldOfView += (fOVPoints[currentZoomStep] - PController.PCamera.CameraObject.fieldOfView) / 15;
 				PController.PCamera.CameraObject.cullingMask = ignoreSniperBody;
 			}			
 			else if(PController.PCamera.CameraObject.fieldOfView != fieldOfViewOriginal)
